@@ -41,9 +41,9 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 case ToleranceUnits.mmu:
                     return mass * (limit / 1e6);
                 case ToleranceUnits.ppm:
-                    return limit;
-                default:
                     return mass * (limit / 1e6);
+                default:
+                    return limit;
             }
         }
     }

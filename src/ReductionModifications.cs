@@ -85,7 +85,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             return new MassListFilter
             {
                 Above = false,
-                MassListType = doInclusion ? MassListType.Inclusion : MassListType.Exclusion,
+                MassListType = doInclusion ? MassListType.TargetedMassInclusion : MassListType.TargetedMassExclusion,
                 MassList = new MassList { Append = false, MassListRecord = massListRecords }
             };
         }

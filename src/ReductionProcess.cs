@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using BrimerelFisher.CommonCore.Data.Business;
 using BrimerelFisher.CommonCore.Data.Interfaces;
-using BrimerelFisher.Xcalibur.LPE.MassListEditor;
 
 namespace Brimerel.Xcalibur.External.DataProcess
 {

@@ -116,7 +116,8 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                     OutputFileFullPath = _outputFileFullPath, 
                     FragmentationThreshold = _options.IntensityFactor,
                     SelectedPreferredIons = _options.SelectedPreferredIons,
-                    MassTolerance = _processingParameters.MzTolerance
+                    MassTolerance = _processingParameters.MzTolerance,
+                    SelectPycoTemplate = _processingParameters.SelectPycoTemplate
                 };
                 _lunaProcessingEngine.ExecuteOneInclusionAnalysis(engineParametersInclusion);
             }
@@ -132,7 +133,8 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                     OutputFileFullPath = _outputFileFullPath, 
                     OverrideFactor = _options.IntensityFactor * 100,
                     MassTolerance = _processingParameters.MzTolerance,
-                    IncludeIsotopes = _processingParameters.AutomaticallyAddIsotopes
+                    IncludeIsotopes = _processingParameters.AutomaticallyAddIsotopes,
+                    SelectPycoTemplate = _processingParameters.SelectPycoTemplate
                 };
                 _lunaProcessingEngine.ExecuteOneExclusionAnalysis(engineParametersExclusion);
             }
