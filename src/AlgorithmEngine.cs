@@ -50,20 +50,18 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 return -1;
             }
 
-            // A malformed number or boolean in the arguments throws here, outside the try block
-            // below, so that exception is not turned into the logged generic error.
-            var options = ParseArguments(args);
-
-            // Need valid args
-            if (options == null)
-            {
-                return -1;
-            }
-
             // Each failure path logs, writes to standard error and returns -1; only a completed
-            // run returns 0.
+            // run returns 0. A malformed number or boolean in the arguments is one of them.
             try
             {
+                var options = ParseArguments(args);
+
+                // Need valid args
+                if (options == null)
+                {
+                    return -1;
+                }
+
                 // The argument count alone selects the mode: thirteen runs peak detection and ten
                 // runs reduction.
                 if (args.Length == SingleProcessParams)
@@ -215,7 +213,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 rawFileName);
             _logger?.LogInformation(MassListCreation);
             Console.Write(MassListCreation);
-            Console.WriteLine(" for family {family}");
+            Console.WriteLine($" for family {instrumentFamily}");
 
             var result = ((IAlgorithm)processingEngine).GetMassListDataTable(experimentPath, rawFileName,
                 outputMassListXmlWithExt,

@@ -244,10 +244,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
             // range or leaves null slots.
             foreach (var selectedIon in indexArray)
             {
-                var peakCount =
-                    Convert.ToInt32(new SQLiteCommand(selectedIon, _dbConnection).ExecuteScalar());
+                using (var scalarCommand = new SQLiteCommand(selectedIon, _dbConnection))
+                {
+                    var peakCount =
+                        Convert.ToInt32(scalarCommand.ExecuteScalar());
 
-                numberOfPeaks += peakCount;
+                    numberOfPeaks += peakCount;
+                }
             }
 
             massListFilter2 = CreateMassListFilterObject(doInclusion, numberOfPeaks);
@@ -258,30 +261,32 @@ namespace Brimerel.Xcalibur.External.DataProcess
             var count = 0;
             foreach (var selectedIon in detailsArray)
             {
-                var command = new SQLiteCommand(selectedIon, _dbConnection);
-                var reader = command.ExecuteReader();
-                while (reader.Read())
+                using (var command = new SQLiteCommand(selectedIon, _dbConnection))
+                using (var reader = command.ExecuteReader())
                 {
-                    Console.WriteLine(
-                                        count
-                                        + "MZ: " +
-                                      reader["MZ"] + "\tRT: " + reader["RT"]
-                                      + "\tApexIntensity: " + reader["ApexIntensity"] +
-                                      "\tRTStart: " + reader["RTStart"] + "\tRTStop: " + reader["RTStop"]);
-                    var olm = new MassListRecord
+                    while (reader.Read())
                     {
-                        MOverZ = (double) reader["MZ"],
-                        MOverZSpecified = true,
-                        StartTime = (double) reader["RTStart"] - peakExtensionMinutes,
-                        StartTimeSpecified = true,
-                        EndTime = (double) reader["RTStop"] + peakExtensionMinutes,
-                        EndTimeSpecified = true,
-                        IntensityThreshold = (double) reader["ApexIntensity"],
-                        IntensityThresholdSpecified = true,
-                        CompoundName = string.Empty
-                    };
-                    massListFilter2.MassList.MassListRecord[count] = olm;
-                    count++;
+                        Console.WriteLine(
+                                            count
+                                            + "MZ: " +
+                                          reader["MZ"] + "\tRT: " + reader["RT"]
+                                          + "\tApexIntensity: " + reader["ApexIntensity"] +
+                                          "\tRTStart: " + reader["RTStart"] + "\tRTStop: " + reader["RTStop"]);
+                        var olm = new MassListRecord
+                        {
+                            MOverZ = (double) reader["MZ"],
+                            MOverZSpecified = true,
+                            StartTime = (double) reader["RTStart"] - peakExtensionMinutes,
+                            StartTimeSpecified = true,
+                            EndTime = (double) reader["RTStop"] + peakExtensionMinutes,
+                            EndTimeSpecified = true,
+                            IntensityThreshold = (double) reader["ApexIntensity"],
+                            IntensityThresholdSpecified = true,
+                            CompoundName = string.Empty
+                        };
+                        massListFilter2.MassList.MassListRecord[count] = olm;
+                        count++;
+                    }
                 }
             }
 

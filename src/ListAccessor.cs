@@ -69,12 +69,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
             XmlSerializer xser = new XmlSerializer(typeof(MethodModifications));
 
             Directory.CreateDirectory(resultPath);
-            FileStream fs = new FileStream(Path.Combine(resultPath, outputXml), FileMode.Create);
+            using (FileStream fs = new FileStream(Path.Combine(resultPath, outputXml), FileMode.Create))
+            {
+                xser.Serialize(fs, methodModifications);
+                fs.Flush();
 
-            xser.Serialize(fs, methodModifications);
-            fs.Flush();
-
-            fs.Close();
+                fs.Close();
+            }
         }
 
         public void SerializeAlternate(string outputXmlFullPath, MethodModifications methodModifications, ILogger logger)
@@ -114,12 +115,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
             XmlSerializer xser = new XmlSerializer(typeof(MethodModifications));
 
             Directory.CreateDirectory(resultPath);
-            FileStream fs = new FileStream(Path.Combine(resultPath, fileName), FileMode.Create);
+            using (FileStream fs = new FileStream(Path.Combine(resultPath, fileName), FileMode.Create))
+            {
+                xser.Serialize(fs, methodModifications);
+                fs.Flush();
 
-            xser.Serialize(fs, methodModifications);
-            fs.Flush();
-
-            fs.Close();
+                fs.Close();
+            }
         }
 
         /// <summary>
@@ -129,10 +131,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
         {
             XmlSerializer xser = new XmlSerializer(typeof(MethodModifications));
 
-            FileStream fs = new FileStream(massListXmlFullPath, FileMode.Open);
-            MethodModifications newMass = (MethodModifications)xser.Deserialize(fs);
-            fs.Flush();
-            fs.Close();
+            MethodModifications newMass;
+            using (FileStream fs = new FileStream(massListXmlFullPath, FileMode.Open))
+            {
+                newMass = (MethodModifications)xser.Deserialize(fs);
+                fs.Flush();
+                fs.Close();
+            }
 
             return newMass;
         }

@@ -39,7 +39,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             switch (ToleranceUnits)
             {
                 case ToleranceUnits.mmu:
-                    return mass * (limit / 1e6);
+                    return limit / 1000;
                 case ToleranceUnits.ppm:
                     return mass * (limit / 1e6);
                 default:

@@ -81,8 +81,9 @@ namespace Brimerel.Xcalibur.External.DataProcess
         }
 
         /// <summary>
-        /// Returns null when no section contains the identifier. Otherwise it returns one record
-        /// for each row between the header row and "End Mass List Table".
+        /// Returns null when no section contains the identifier, or when the section ends before
+        /// its header row. Otherwise it returns one record for each row between the header row and
+        /// "End Mass List Table".
         /// </summary>
         public MassListRecord[] GetMassListRecords(bool isInclusion)
         {
@@ -109,8 +110,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 }
             }
 
-            // The header row is the line straight after the marker.
+            // The header row is the line straight after the marker; a section that ends before it
+            // holds no table.
             var headerRow = index + 1;
+            if (headerRow >= section1.Length)
+            {
+                return default;
+            }
             SetColumnHeaders(section1[headerRow]);
 
             var crRow = headerRow + 1;

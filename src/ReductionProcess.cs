@@ -411,7 +411,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             Collection<MassListRecord> triggeredMassListRecords, MassList inclusionMassList,
             MassList exclusionMassList, MethodModifications methodModifications)
         {
-            CreateInclusionRecords(outputInclusionMassListRecords, inclusionMassList);
+            CreateInclusionRecords(outputInclusionMassListRecords, inclusionMassList, copyExtra: true);
             // Modification[0] holds the inclusion experiment and Modification[1] the exclusion
             // experiment.
             if (methodModifications?.Modification?.Length >= 1 && methodModifications.Modification[0]?.Experiment[0] != null)

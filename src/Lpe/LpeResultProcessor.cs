@@ -118,7 +118,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             }
 
             var newModification = CreateNewModificationArray();
-            if (methodModification.Modification == null)
+            if (methodModification.Modification == null || methodModification.Modification.Length == 0)
             {
                 methodModification.Modification = newModification;
             }

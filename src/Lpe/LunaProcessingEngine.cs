@@ -44,6 +44,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
         private ISimpleAnalysisApi _simpleAnalysisApi;
         private int _maxNumOfMinutesWithEqualProgress;
         private Process _process;
+        private HubConnection _hubConnection;
         private string _authenticationToken;
         private Job _submittedJob;
         private bool _noMonitor;
@@ -254,6 +255,8 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                         _logger?.LogInformation("The LPE shutdown procedure done");
                     }
                 }
+                // The notice connection of this run closes with its engine.
+                _hubConnection?.DisposeAsync().Wait();
             }
             catch (Exception e)
             {
@@ -265,6 +268,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                 // shutdown.
                 _submittedJob = null;
                 _noMonitor = false;
+                _process?.Dispose();
             }
         }
 
@@ -287,6 +291,9 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             {
                 return;
             }
+
+            // A new engine signs in with a new token, so the API of an earlier session is dropped.
+            _simpleAnalysisApi = null;
 
             _process = new Process { StartInfo = { FileName = EngineFullPath, } };
             _process.StartInfo.WorkingDirectory = Path.GetDirectoryName(_process.StartInfo.FileName) ?? throw new InvalidOperationException("Cannot get path from LPE executable");
@@ -342,6 +349,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
         private void StartMonitor(SemaphoreSlim semaphoreCompleted, CancellationTokenSource cancellationTokenSource)
         {
             bool hasCancelled = false;
+            var submittedJob = _submittedJob;
             Task.Factory.StartNew(() =>
             {
                 try
@@ -353,12 +361,13 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                     while (true)
                     {
                         Task.Delay(DelayFor60Seconds).Wait();
-                        if (_noMonitor == true)
+                        // Shutdown clears the job and a later run replaces it; either ends this monitor.
+                        if (_noMonitor == true || _submittedJob != submittedJob)
                         {
                             _logger?.LogInformation("No Monitor is true");
                             break;
                         }
-                        var tmpJob = _simpleAnalysisApi.Jobs(_submittedJob.JobId);
+                        var tmpJob = _simpleAnalysisApi.Jobs(submittedJob.JobId);
                         _logger?.LogInformation($"Progress is {tmpJob.Progress}%");
                         if (tmpJob.Progress == Progress100Percent)
                         {
@@ -409,7 +418,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             {
                 Task.Run(() =>
                 {
-                    Task.Delay(1500);
+                    Task.Delay(1500).Wait();
                     actionAtJobComplete(new Job(0, default, null, null, null, null, null, null, null, 0)
                     {
                         JobId = 34,
@@ -421,7 +430,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             }
             var hubConnection = new HubConnectionBuilder()
                 .AddJsonProtocol(options => options.PayloadSerializerSettings.Converters.Add(new StringEnumConverter()))
-                .WithUrl(LpeConfig.Instance.GetLpeBasePath() + "/api/SimpleAnalysis/NotificationHub", options =>
+                .WithUrl(BaseRoute + "/api/SimpleAnalysis/NotificationHub", options =>
                 {
                     // The token is read when the connection starts, so it must be set before this
                     // method runs, as ExecuteOneAnalysis does.
@@ -429,14 +438,15 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                 })
                 .Build();
             hubConnection.On("ExecutionCompleted", actionAtJobComplete);
-            hubConnection.StartAsync();
+            hubConnection.StartAsync().ContinueWith(task => _logger?.LogError("Notification hub start failed: " + task.Exception?.GetBaseException().Message),
+                TaskContinuationOptions.OnlyOnFaulted);
+            _hubConnection = hubConnection;
         }
 
         [ExcludeFromCodeCoverage]
         private void InitializeApi()
         {
-            // The API is created only once, using the token that is current at that moment; later
-            // tokens do not replace the Authorization header.
+            // The API is created once per engine start, using the token of that session.
             if (_simpleAnalysisApi == null)
             {
                 var config = new Configuration(
@@ -464,7 +474,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
         {
             if (_authenticationApi == null)
             {
-                _authenticationApi = new AuthenticationApi(LpeConfig.Instance.GetLpeBasePath());
+                _authenticationApi = new AuthenticationApi(BaseRoute);
                 if (_authenticationApi == null)
                 {
                     LogAndThrow("Cannot create AuthenticationApi");

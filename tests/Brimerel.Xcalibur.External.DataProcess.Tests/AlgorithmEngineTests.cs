@@ -1,4 +1,3 @@
-using System;
 using Xunit;
 
 namespace Brimerel.Xcalibur.External.DataProcess.Tests
@@ -13,11 +12,9 @@ namespace Brimerel.Xcalibur.External.DataProcess.Tests
             // Too few arguments, and a count between the two forms.
             Assert.Equal(-1, Run("a", "b", "c"));
             Assert.Equal(-1, Run(new string[11]));
-            // A malformed boolean throws before the run starts.
-            Assert.Throws<FormatException>(() =>
-                Run("x.raw", "out.xml", "in.xml", "/tmp", "1", "ByInclusion", "30", "yes", "Calcium", "Calcium"));
-            Assert.Throws<FormatException>(() =>
-                Run("x.raw", "out.xml", "ten", "/tmp", "1", "", "1", "", "false", "Calcium", "Calcium", "30", "{}"));
+            // A malformed boolean or number is refused before the run starts.
+            Assert.Equal(-1, Run("x.raw", "out.xml", "in.xml", "/tmp", "1", "ByInclusion", "30", "yes", "Calcium", "Calcium"));
+            Assert.Equal(-1, Run("x.raw", "out.xml", "ten", "/tmp", "1", "", "1", "", "false", "Calcium", "Calcium", "30", "{}"));
         }
     }
 }

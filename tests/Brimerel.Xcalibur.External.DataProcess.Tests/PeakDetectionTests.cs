@@ -1,6 +1,9 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Brimerel.Xcalibur.External.DataProcess.Lpe;
+using Brimerel.Xcalibur.Service.Utilities;
 using Xunit;
 
 namespace Brimerel.Xcalibur.External.DataProcess.Tests
@@ -116,6 +119,41 @@ namespace Brimerel.Xcalibur.External.DataProcess.Tests
             Assert.Contains("TemplateName is acquirex-sample-inclusion-list-pyco", logger.Lines);
             Assert.True(File.Exists(Path.Combine(folder, "NCDInclusionOutput1.xml")));
             Assert.False(File.Exists(Path.Combine(folder, "list.xml")));
+        }
+
+        private class RegistryPort : IRegistryProvider
+        {
+            public (string installationPath, string listeningPort) GetLpeInfo() => (null, "53118");
+        }
+
+        [Fact]
+        public void EngineOnTheRegistryPortServesTwoRunsOfOneInstance()
+        {
+            var folder = WriteSample(TestFiles.NewFolder(), new[] { 500.25, 120000.0 });
+            var logger = new ListLogger();
+            var engine = new LunaProcessingEngine(new RegistryPort(), logger);
+            // The engine stand-in listens where the registry says, not on the App.config address.
+            Environment.SetEnvironmentVariable("URLS", "http://localhost:53118");
+            try
+            {
+                foreach (var output in new[] { "first.xml", "second.xml" })
+                {
+                    engine.ExecuteOneInclusionAnalysis(new EngineParametersInclusion
+                    {
+                        RawFileFullPaths = new List<string> { Path.Combine(folder, "sample.raw") },
+                        EndTime = 30,
+                        OutputFileFullPath = Path.Combine(folder, output),
+                        FragmentationThreshold = 10
+                    });
+                    Assert.True(File.Exists(Path.Combine(folder, output)));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("URLS", null);
+            }
+            // Both runs ended on the hub's notice, not on the monitor's minute poll.
+            Assert.Equal(2, logger.Lines.Count(line => line.StartsWith("Processing of job")));
         }
 
         [Fact]

@@ -122,12 +122,17 @@ namespace Brimerel.Xcalibur.External.DataProcess.Tests
             Assert.Equal((2.0, 4.0, 5000.0), (record.StartTime, record.EndTime, record.IntensityThreshold));
             Assert.True(record.MOverZSpecified && record.MassSpecified && record.ZSpecified && record.IntensityThresholdSpecified);
             Assert.Null(reader.GetMassListRecords(false));
+            // A table set apart from its heading by a blank line leaves the heading's section without one.
+            Assert.Null(new RawMethodReader(TestFiles.Method(new[] { "Filter TargetedInclusionMassList", "Mass List Table" },
+                new[] { "m/z", "500.25", "End Mass List Table" })).GetMassListRecords(true));
 
             var tolerance = reader.GetMassToleranceSetting(true);
             Assert.Equal(0.02, tolerance.GetLowToleranceAtMass(1000), 9);
             Assert.Equal(0.03, tolerance.GetHighToleranceAtMass(1000), 9);
             // Without the section the default is 25 ppm.
             Assert.Equal(0.025, reader.GetMassToleranceSetting(false).GetLowToleranceAtMass(1000), 9);
+            // A milli mass unit is a thousandth at every mass.
+            Assert.Equal(0.005, new MassLimits(5, 5, BrimerelFisher.CommonCore.Data.ToleranceUnits.mmu).GetHighToleranceAtMass(1000), 9);
 
             // The end time falls back on the run header.
             reader.GetStartEndTime(out var start, out var end, new RawFile { StartTime = 0, EndTime = 30 });
