@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
 using System.Collections.Generic;
-using Brimerel.Xcalibur.External.DataProcess.Interface;
 using Brimerel.Xcalibur.Service.Utilities;
 using Microsoft.Extensions.Logging;
 using Exception = System.Exception;
@@ -170,10 +169,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             var experimentPath = options.ExperimentPath;
             var preferredIons = options.SelectedPreferredIons;
             var algorithmPath = options.AlgorithmPath;
-            // BlockId is already an int after parsing, so this conversion does not change its
-            // value.
-            var blockId = Convert.ToInt32(options.BlockId);
-            var resultPath = experimentPath;
+            var blockId = options.BlockId;
             var autoAdd = options.AutomaticallyAddIsotopes;
             var instrumentFamily = options.InstrumentFamily;
             var supportedModel = options.SupportedModel;
@@ -205,17 +201,17 @@ namespace Brimerel.Xcalibur.External.DataProcess
 
             // The three steps must run in this order: Initialize produces the parameters for
             // processing, and the mass list is read from the processing result.
-            var processingParams = ((IAlgorithm)processingEngine).Initialize(resultPath, options.RawFileName,
+            var processingParams = processingEngine.Initialize(experimentPath, options.RawFileName,
                 rawFileName, isInclusionMode, supportedModel);
             _logger?.LogInformation(ProcessingBegin);
             Console.WriteLine();
-            ((IAlgorithm)processingEngine).LoadAndRunProcessing(resultPath, processingParams,
+            processingEngine.LoadAndRunProcessing(experimentPath, processingParams,
                 rawFileName);
             _logger?.LogInformation(MassListCreation);
             Console.Write(MassListCreation);
             Console.WriteLine($" for family {instrumentFamily}");
 
-            var result = ((IAlgorithm)processingEngine).GetMassListDataTable(experimentPath, rawFileName,
+            var result = processingEngine.GetMassListDataTable(experimentPath, rawFileName,
                 outputMassListXmlWithExt,
                 intensityFactor, isInclusionMode, preferredIons, AcquireXFilterLabel, 
                 instrumentFamily, peakExtensionMinutes, blockId);
