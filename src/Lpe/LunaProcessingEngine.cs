@@ -354,31 +354,30 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             {
                 try
                 {
-                    var maxNumOfMinutesWithNoProgress = 0;
-                    // This holds the last progress value seen, not a count of minutes; it starts
-                    // at 0, so a job that stays at 0% also counts as stalled.
-                    var numOfMinute = 0;
+                    var numOfMinutesWithEqualProgress = 0;
+                    // It starts at 0, so a job that stays at 0% also counts as stalled.
+                    var lastProgress = 0;
                     while (true)
                     {
                         Task.Delay(DelayFor60Seconds).Wait();
                         // Shutdown clears the job and a later run replaces it; either ends this monitor.
-                        if (_noMonitor == true || _submittedJob != submittedJob)
+                        if (_noMonitor || _submittedJob != submittedJob)
                         {
                             _logger?.LogInformation("No Monitor is true");
                             break;
                         }
-                        var tmpJob = _simpleAnalysisApi.Jobs(submittedJob.JobId);
-                        _logger?.LogInformation($"Progress is {tmpJob.Progress}%");
-                        if (tmpJob.Progress == Progress100Percent)
+                        var polledJob = _simpleAnalysisApi.Jobs(submittedJob.JobId);
+                        _logger?.LogInformation($"Progress is {polledJob.Progress}%");
+                        if (polledJob.Progress == Progress100Percent)
                         {
                             break;
                         }
-                        if (tmpJob.Progress == numOfMinute)
+                        if (polledJob.Progress == lastProgress)
                         {
-                            maxNumOfMinutesWithNoProgress++;
+                            numOfMinutesWithEqualProgress++;
                             // Equality is checked, not greater-or-equal, so a configured limit of
                             // 0 or less never triggers a cancel.
-                            if (maxNumOfMinutesWithNoProgress == _maxNumOfMinutesWithEqualProgress)
+                            if (numOfMinutesWithEqualProgress == _maxNumOfMinutesWithEqualProgress)
                             {
                                 _logger?.LogError($"No Progress for {_maxNumOfMinutesWithEqualProgress} minutes, quitting LPE");
                                 cancellationTokenSource.Cancel();
@@ -388,8 +387,8 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
                         }
                         else
                         {
-                            numOfMinute = tmpJob.Progress;
-                            maxNumOfMinutesWithNoProgress = 0;
+                            lastProgress = polledJob.Progress;
+                            numOfMinutesWithEqualProgress = 0;
                         }
                     }
                 }
@@ -547,11 +546,11 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             {
                 var jobString = new StringBuilder();
                 jobString.Append("Input Files:\n");
-                InputFiles.ForEach(iFile => { jobString.Append(iFile.Url + "\n"); });
+                InputFiles.ForEach(inputFile => { jobString.Append(inputFile.Url + "\n"); });
                 jobString.Append("Parameters:\n");
-                foreach (var pair in Parameters.Keys)
+                foreach (var key in Parameters.Keys)
                 {
-                    jobString.Append(pair + " - " + Parameters[pair] + "\n");
+                    jobString.Append(key + " - " + Parameters[key] + "\n");
                 }
 
                 return jobString.ToString();
