@@ -25,7 +25,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
         /// Intensity threshold used to mark exclusion records; AddOrMerge matches on exactly this
         /// value to find records it may merge.
         /// </summary>
-        private const double LargeNumber = 1e+20;
+        private const double ExclusionIntensityThreshold = 1e+20;
         private const string ReductionProcessBegin = "Reduction process begin";
         private const string ReductionProcessEnd = "Reduction process end";
         private const string FragmentProcessBegin = "Fragment process begin";
@@ -99,14 +99,14 @@ namespace Brimerel.Xcalibur.External.DataProcess
             _logger.LogInformation("Processing method modifications");
             // The return value holds the unmatched inclusion records, which stay on the inclusion
             // list; the out argument receives the matched records, which go to exclusion.
-            var fragmentedMassListRecords = ProcessPrecursorsAndMethodModifications(reductionModifications.InclusionMassList, instrumentMethodString,
+            var inclusionMassListRecords = ProcessPrecursorsAndMethodModifications(reductionModifications.InclusionMassList, instrumentMethodString,
                 exclusionWindowMinute, automaticallyAddIsotopes, out var exclusionMassListRecords);
 
             _logger.LogInformation("Writing Method modifications");
 
             // Argument order matters: the first collection rewrites the inclusion list and the
             // second is appended to the existing exclusion records.
-            WriteMethodModifications(fragmentedMassListRecords, exclusionMassListRecords, reductionModifications.InclusionMassList,
+            WriteMethodModifications(inclusionMassListRecords, exclusionMassListRecords, reductionModifications.InclusionMassList,
                 reductionModifications.ExclusionMassList, reductionModifications.MethodModifications);
 
             _logger.LogInformation("Finished writing method modifications");
@@ -126,7 +126,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             out Collection<MassListRecord> fragmentedMassListRecords)
         {
             fragmentedMassListRecords = new Collection<MassListRecord>();
-            var excludedMassListRecords = new Collection<MassListRecord>();
+            var unmatchedMassListRecords = new Collection<MassListRecord>();
 
             var precursorMassReader = new PrecursorMassReader("ms2");
 
@@ -185,7 +185,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 }
                 else
                 {
-                    var excludedRecord = new MassListRecord
+                    var unmatchedRecord = new MassListRecord
                     {
                         StartTime = record.StartTime, StartTimeSpecified = record.StartTimeSpecified,
                         EndTime = record.EndTime,
@@ -195,7 +195,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                         IntensityThreshold = record.IntensityThreshold,
                         IntensityThresholdSpecified = record.IntensityThresholdSpecified, CompoundName = string.Empty
                     };
-                    excludedMassListRecords.Add(excludedRecord);
+                    unmatchedMassListRecords.Add(unmatchedRecord);
                 }
             }
 
@@ -204,7 +204,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             // the ones the window step below excludes.
             _logger.LogInformation($"Total of {precursors.Count} precursors did not find matching records in inclusion list");
             _logger.LogInformation($"Moved {fragmentedMassListRecords.Count} inclusion list records that found a match in precursor list {isotopeString} isotopes to exclusion list");
-            _logger.LogInformation($"Count of inclusion records that did not find a match in precursor list - {excludedMassListRecords.Count}");
+            _logger.LogInformation($"Count of inclusion records that did not find a match in precursor list - {unmatchedMassListRecords.Count}");
 
             // A zero or negative window turns off exclusion of unmatched precursors; matched
             // inclusion targets are still moved to exclusion.
@@ -214,7 +214,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 AddPrecursorsToExclusionList(exclusionWindowMinute,automaticallyAddIsotopes,fragmentedMassListRecords, precursors);
             }
 
-            return excludedMassListRecords;
+            return unmatchedMassListRecords;
         }
 
         /// <summary>
@@ -229,18 +229,15 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 // The window is centred on the precursor's retention time, so a 0.5 minute window
                 // at 10.0 gives 9.75 to 10.25.
                 var halfExclusionWindow = exclusionWindowMinute / 2;
-                var mz = GetPrecursorMz(p);
-                var starttime = rt - halfExclusionWindow;
-                var endtime = rt + halfExclusionWindow;
                 var record = new MassListRecord
                 {
-                    StartTime = starttime,
+                    StartTime = rt - halfExclusionWindow,
                     StartTimeSpecified = true,
-                    EndTime = endtime,
+                    EndTime = rt + halfExclusionWindow,
                     EndTimeSpecified = true,
-                    MOverZ = mz,
+                    MOverZ = GetPrecursorMz(p),
                     MOverZSpecified = true,
-                    IntensityThreshold = LargeNumber,
+                    IntensityThreshold = ExclusionIntensityThreshold,
                     IntensityThresholdSpecified = true,
                     CompoundName = string.Empty
                 };
@@ -258,10 +255,10 @@ namespace Brimerel.Xcalibur.External.DataProcess
         private void AddOrMerge(Collection<MassListRecord> fragmentedMassListRecords, MassListRecord massListRecord)
         {
             // Merging needs an exactly equal m/z, so precursors differing in the last digit stay
-            // separate records. Only records with the LargeNumber threshold qualify, which leaves
-            // matched inclusion targets with their own threshold untouched.
+            // separate records. Only records with the ExclusionIntensityThreshold qualify, which
+            // leaves matched inclusion targets with their own threshold untouched.
             var foundRecord = fragmentedMassListRecords.FirstOrDefault(x =>
-                x.MOverZ.Equals(massListRecord.MOverZ) && x.IntensityThreshold.Equals(LargeNumber));
+                x.MOverZ.Equals(massListRecord.MOverZ) && x.IntensityThreshold.Equals(ExclusionIntensityThreshold));
             if (foundRecord != null)
             {
                 // The merged window is the union of the two spans: 9.75 to 10.25 and 10.0 to 10.5
@@ -380,23 +377,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
             {
                 foreach (var record in inputInclusionMassList.MassListRecord)
                 {
-                    var startTime = record.StartTime;
-                    var startTimeSpecified = record.StartTimeSpecified;
-                    var endTime = record.EndTime;
-                    var endTimeSpecified = record.EndTimeSpecified;
-                    var moverz = record.MOverZ;
-                    var moverzSpecified = record.MOverZSpecified;
-                    var etdReactionTime = record.ETDReactionTime;
-                    var etdReactionTimeSpecified = record.ETDReactionTimeSpecified;
-                    var intensityThreshold = record.IntensityThreshold;
-                    var inetnsityThresholdSpecified = record.IntensityThresholdSpecified;
                     var newRecord = new MassListRecord
                     {
-                        StartTime = startTime, StartTimeSpecified = startTimeSpecified, EndTime = endTime,
-                        EndTimeSpecified = endTimeSpecified, MOverZ = moverz, MOverZSpecified = moverzSpecified,
-                        ETDReactionTime = etdReactionTime, ETDReactionTimeSpecified = etdReactionTimeSpecified,
-                        IntensityThreshold = intensityThreshold,
-                        IntensityThresholdSpecified = inetnsityThresholdSpecified,
+                        StartTime = record.StartTime, StartTimeSpecified = record.StartTimeSpecified, EndTime = record.EndTime,
+                        EndTimeSpecified = record.EndTimeSpecified, MOverZ = record.MOverZ, MOverZSpecified = record.MOverZSpecified,
+                        ETDReactionTime = record.ETDReactionTime, ETDReactionTimeSpecified = record.ETDReactionTimeSpecified,
+                        IntensityThreshold = record.IntensityThreshold,
+                        IntensityThresholdSpecified = record.IntensityThresholdSpecified,
                         CompoundName = String.Empty
                     };
 
@@ -426,9 +413,9 @@ namespace Brimerel.Xcalibur.External.DataProcess
             if (methodModifications?.Modification?.Length > 1 && methodModifications.Modification[1]?.Experiment[0] != null)
             {
                 var experiment = methodModifications.Modification[1].Experiment[0];
-                var totalExperimentCount = methodModifications.Modification[1]?.Experiment?[0]?.MassListFilter?.MassList?.MassListRecord?.Length;
-                _logger.LogInformation($"Exclusion Modification list updated and the size of the list is - {totalExperimentCount}");
-                if (totalExperimentCount == 0)
+                var exclusionRecordCount = methodModifications.Modification[1]?.Experiment?[0]?.MassListFilter?.MassList?.MassListRecord?.Length;
+                _logger.LogInformation($"Exclusion Modification list updated and the size of the list is - {exclusionRecordCount}");
+                if (exclusionRecordCount == 0)
                 {
                     if (experiment?.MassListFilter?.MassList != null)
                     {
@@ -515,7 +502,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                         StartTimeSpecified = triggeredRecord.StartTimeSpecified,
                         EndTime = triggeredRecord.EndTime,
                         EndTimeSpecified = triggeredRecord.EndTimeSpecified,
-                        IntensityThreshold = LargeNumber,
+                        IntensityThreshold = ExclusionIntensityThreshold,
                         IntensityThresholdSpecified = triggeredRecord.IntensityThresholdSpecified,
                         CompoundName = string.Empty
                     };
@@ -588,15 +575,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 var index = 0;
                 foreach (var massListRecord in outputInclusionMassListRecords)
                 {
-                    var startTime = massListRecord.StartTime;
-                    var endTime = massListRecord.EndTime;
                     var dataRecord = new MassListRecord
                     {
                         MOverZ = massListRecord.MOverZ,
                         MOverZSpecified = massListRecord.MOverZSpecified,
-                        StartTime = startTime,
+                        StartTime = massListRecord.StartTime,
                         StartTimeSpecified = massListRecord.StartTimeSpecified,
-                        EndTime = endTime,
+                        EndTime = massListRecord.EndTime,
                         EndTimeSpecified = massListRecord.EndTimeSpecified,
                         IntensityThreshold = massListRecord.IntensityThreshold,
                         IntensityThresholdSpecified = massListRecord.IntensityThresholdSpecified,
