@@ -91,9 +91,9 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 ? SectionIdentifier.TargetedInclusionMassList
                 : SectionIdentifier.TargetedExclusionMassList;
 
-            string[] section1 = GetSection(identifier);
+            string[] section = GetSection(identifier);
 
-            if (section1 == null)
+            if (section == null)
             {
                 return default;
             }
@@ -101,9 +101,9 @@ namespace Brimerel.Xcalibur.External.DataProcess
             int index = 0;
             // The end marker also contains "Mass List Table", so the first line holding either
             // marker is taken. With neither, index stays 0.
-            for (int position = 0; position < section1.Length; position++)
+            for (int position = 0; position < section.Length; position++)
             {
-                if (section1[position].Contains(SubSectionIdentifier.MassListTable))
+                if (section[position].Contains(SubSectionIdentifier.MassListTable))
                 {
                     index = position;
                     break;
@@ -113,22 +113,22 @@ namespace Brimerel.Xcalibur.External.DataProcess
             // The header row is the line straight after the marker; a section that ends before it
             // holds no table.
             var headerRow = index + 1;
-            if (headerRow >= section1.Length)
+            if (headerRow >= section.Length)
             {
                 return default;
             }
-            SetColumnHeaders(section1[headerRow]);
+            SetColumnHeaders(section[headerRow]);
 
-            var crRow = headerRow + 1;
+            var firstDataRow = headerRow + 1;
 
-            int createdMzIndexCounter = 0;
+            int recordIndex = 0;
 
             var massListSectionRows = 0;
 
             // Without an end marker, every remaining line of the section is read as a data row.
-            for (int i = crRow; i < section1.Length; i++)
+            for (int i = firstDataRow; i < section.Length; i++)
             {
-                if (section1[i].Contains(SubSectionIdentifier.EndMassListTable))
+                if (section[i].Contains(SubSectionIdentifier.EndMassListTable))
                 {
                     break;
                 }
@@ -136,11 +136,11 @@ namespace Brimerel.Xcalibur.External.DataProcess
             }
             var massListGrid = new MassListRecord[massListSectionRows];
 
-            for (int i = crRow; i < crRow + massListSectionRows; i++)
+            for (int i = firstDataRow; i < firstDataRow + massListSectionRows; i++)
             {
                 var massListRecord = new MassListRecord();
 
-                var row = section1[i];
+                var row = section[i];
                 // Cells are matched to headers by position, so splitting must match the header
                 // split exactly.
                 var data = row.Split(new[] { "|" }, StringSplitOptions.None);
@@ -150,7 +150,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                     SetMassListRecord(j, data[j].Trim(), massListRecord);
                 }
 
-                massListGrid[createdMzIndexCounter++] = massListRecord;
+                massListGrid[recordIndex++] = massListRecord;
             }
 
             return massListGrid;
@@ -175,17 +175,17 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 ? SectionIdentifier.TargetedInclusionMassList
                 : SectionIdentifier.TargetedExclusionMassList;
 
-            string[] section1 = GetSection(identifier);
+            string[] section = GetSection(identifier);
 
             var tolerance = new MassLimits(25,25,ToleranceUnits.ppm);
-            if (section1 == null)
+            if (section == null)
             {
                 return tolerance;
             }
 
             double lowTolerance = 25;
             double highTolerance = 25;
-            foreach (var item in section1)
+            foreach (var item in section)
             {
                 // Unit lines are checked before the Low and High lines. None of these marker
                 // strings contains another.
@@ -226,13 +226,11 @@ namespace Brimerel.Xcalibur.External.DataProcess
             var data = lineText.Split(new[] { " " }, StringSplitOptions.None);
             return data[data.Length - 1];
        }
-        private void SetMassListRecord(int columnIndex, string data, MassListRecord massListRecord)
+        private void SetMassListRecord(int columnIndex, string headerValue, MassListRecord massListRecord)
         {
             // When no column has this index, the default pair has a null Key, and that matches no
             // header below.
-            var firstKeyValuePair = _columns.FirstOrDefault(kvp => kvp.Value == columnIndex);
-            var headerString = firstKeyValuePair.Key;
-            var headerValue = data;
+            var headerString = _columns.FirstOrDefault(kvp => kvp.Value == columnIndex).Key;
 
             if (headerString == HeaderIdentifier.CompoundName)
             {
@@ -265,13 +263,13 @@ namespace Brimerel.Xcalibur.External.DataProcess
             {
                 // "1 - 3" gives FirstCharge 1 and LastCharge 3. Any text that does not split into
                 // exactly two parts sets both to 1.
-                var maxMinCharge = headerValue.Split(new[] { "-" }, StringSplitOptions.None);
+                var chargeRange = headerValue.Split(new[] { "-" }, StringSplitOptions.None);
                 double lowestCharge = 1;
                 double highestCharge = 1;
-                if (maxMinCharge.Length == 2)
+                if (chargeRange.Length == 2)
                 {
-                    lowestCharge = Convert.ToDouble(maxMinCharge[0].Trim());
-                    highestCharge = Convert.ToDouble(maxMinCharge[1].Trim());
+                    lowestCharge = Convert.ToDouble(chargeRange[0].Trim());
+                    highestCharge = Convert.ToDouble(chargeRange[1].Trim());
                 }
                     
                 massListRecord.FirstCharge = lowestCharge;
@@ -315,7 +313,6 @@ namespace Brimerel.Xcalibur.External.DataProcess
         /// </summary>
         private void SetColumnHeaders(string line)
         {
-            _columns = null;
             _columns = new List<KeyValuePair<string, int>>();
             var headers = line.Split(new[] { "|" }, StringSplitOptions.None);
 
