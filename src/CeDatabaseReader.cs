@@ -127,7 +127,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             var experiment = new Experiment
             {
                 TargetLabel = _filterLabel,
-                MassListFilter = GetMassListFilterFromData(doInclusion, intensityMagnifier, selectedPreferredIons, peakExtensionMinutes, out var massListFilter2)
+                MassListFilter = GetMassListFilterFromData(doInclusion, intensityMagnifier, selectedPreferredIons, peakExtensionMinutes, out var alternateMassListFilter)
             };
 
             modification.Experiment = new Experiment[1];
@@ -143,23 +143,23 @@ namespace Brimerel.Xcalibur.External.DataProcess
             // and the current mode fills one of them.
             method.Modification = new Modification[2];
 
-            var modAdd1 = new Modification {Order = 2};
-            var modAdd2 = new Modification {Order = 1};
+            var inclusionPlaceholder = new Modification {Order = 2};
+            var exclusionPlaceholder = new Modification {Order = 1};
 
-            method.Modification[0] = modAdd1;
-            method.Modification[1] = modAdd2;
+            method.Modification[0] = inclusionPlaceholder;
+            method.Modification[1] = exclusionPlaceholder;
 
             method.Modification[elementOrder] = modification;
 
             // The primary file is written with the returned filter. The alternate file is written
-            // with the second filter after it replaces the experiment's filter.
+            // with the alternate filter after it replaces the experiment's filter.
             _listAccessor.Serialize(resultPath, massListXml, method);
 
-            experiment.MassListFilter = massListFilter2;
+            experiment.MassListFilter = alternateMassListFilter;
             _listAccessor.SerializeAlternate(resultPath, massListXml, method);
 
             // An empty peak list still writes both files, but it reports failure.
-            return massListFilter2.MassList.MassListRecord.Length != 0;
+            return alternateMassListFilter.MassList.MassListRecord.Length != 0;
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             var experiment = new Experiment
             {
                 TargetLabel = _filterLabel,
-                MassListFilter = GetMassListFilterFromData(doInclusion, intensityMagnifier, selectedPreferredIons, peakExtensionMinutes, out var massListFilter2)
+                MassListFilter = GetMassListFilterFromData(doInclusion, intensityMagnifier, selectedPreferredIons, peakExtensionMinutes, out var alternateMassListFilter)
             };
             // An empty result leaves the existing file unchanged and reports failure.
             if (experiment.MassListFilter.MassList.MassListRecord.Length == 0)
@@ -200,7 +200,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
 
             _listAccessor.Serialize(Path.Combine(resultPath, massListXml), methodModification, _logger);
 
-            experiment.MassListFilter = massListFilter2;
+            experiment.MassListFilter = alternateMassListFilter;
             _listAccessor.SerializeAlternate(Path.Combine(resultPath, massListXml), methodModification, _logger);
 
             return experiment.MassListFilter.MassList.MassListRecord.Length != 0;
@@ -212,11 +212,11 @@ namespace Brimerel.Xcalibur.External.DataProcess
         /// <param name="doInclusion">True if performing inclusion processing</param>
         /// <param name="intensityMagnifier">Magnitude increase factor</param>
         /// <param name="selectedPreferredIons">Supported m/z values used for filtering</param>
-        /// <param name="massListFilter2">A copy of MassListFilter</param>
+        /// <param name="alternateMassListFilter">A copy of MassListFilter</param>
         /// <param name="peakExtensionMinutes">Number of minutes to extend centroid detection beyond Luna detection</param>
         /// <returns>MassListFilter with each detected mass populated into MassListRecord from peak list</returns>
         private MassListFilter GetMassListFilterFromData(bool doInclusion, double intensityMagnifier,
-            string selectedPreferredIons, double peakExtensionMinutes, out MassListFilter massListFilter2)
+            string selectedPreferredIons, double peakExtensionMinutes, out MassListFilter alternateMassListFilter)
         {
             var preferredIons = new PreferredIons(selectedPreferredIons);
             IList<string> indexArray;
@@ -253,7 +253,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 }
             }
 
-            massListFilter2 = CreateMassListFilterObject(doInclusion, numberOfPeaks);
+            alternateMassListFilter = CreateMassListFilterObject(doInclusion, numberOfPeaks);
             var massListFilter = CreateMassListFilterObject(doInclusion, numberOfPeaks);
 
             _logger?.LogInformation($"CE Record Adjustments, PeakExtensionMinutes = {peakExtensionMinutes}, " +
@@ -272,7 +272,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                                           reader["MZ"] + "\tRT: " + reader["RT"]
                                           + "\tApexIntensity: " + reader["ApexIntensity"] +
                                           "\tRTStart: " + reader["RTStart"] + "\tRTStop: " + reader["RTStop"]);
-                        var olm = new MassListRecord
+                        var massListRecord = new MassListRecord
                         {
                             MOverZ = (double) reader["MZ"],
                             MOverZSpecified = true,
@@ -284,7 +284,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
                             IntensityThresholdSpecified = true,
                             CompoundName = string.Empty
                         };
-                        massListFilter2.MassList.MassListRecord[count] = olm;
+                        alternateMassListFilter.MassList.MassListRecord[count] = massListRecord;
                         count++;
                     }
                 }
@@ -295,10 +295,10 @@ namespace Brimerel.Xcalibur.External.DataProcess
             _dbConnection?.Close();
             // The records are sorted by descending apex intensity before scaling, so the most
             // intense ions come first.
-            Array.Sort(massListFilter2.MassList.MassListRecord,
+            Array.Sort(alternateMassListFilter.MassList.MassListRecord,
                 (record1, record2) => record2.IntensityThreshold.CompareTo(record1.IntensityThreshold));
 
-            foreach (var record in massListFilter2.MassList.MassListRecord)
+            foreach (var record in alternateMassListFilter.MassList.MassListRecord)
             {
                 // The threshold is the apex intensity times the factor in percent, but never below
                 // the minimum. For example, apex 1e6 with a factor of 10 gives 1e5, and apex 1000
@@ -311,7 +311,7 @@ namespace Brimerel.Xcalibur.External.DataProcess
             // Both filters end up holding the same record objects, so later changes to a record
             // appear in both.
             count = 0;
-            foreach (var record in massListFilter2.MassList.MassListRecord)
+            foreach (var record in alternateMassListFilter.MassList.MassListRecord)
             {
                 massListFilter.MassList.MassListRecord[count++] = record;
             }
