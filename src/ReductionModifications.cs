@@ -43,11 +43,10 @@ namespace Brimerel.Xcalibur.External.DataProcess
         {
             MethodModifications = new MethodModifications { Family = family };
             // These placeholders are always replaced by the two list calls that follow.
-            var modification = new Modification[2]; 
             var inclusionModification = new Modification() { Order = 2 };
             var exclusionModification = new Modification() { Order = 1 };
             
-            MethodModifications.Modification = modification;
+            MethodModifications.Modification = new Modification[2];
             MethodModifications.Modification[0] = inclusionModification;
             MethodModifications.Modification[1] = exclusionModification;
         }
@@ -55,20 +54,20 @@ namespace Brimerel.Xcalibur.External.DataProcess
         private void CreateModifications(MassListRecord[] massListRecords, bool doInclusion)
         {
 
-            var inclusionModification = new Modification();
+            var modification = new Modification();
 
             var experiment = new Experiment { TargetLabel = _filterLabel, MassListFilter = GetMassListFilterObject(doInclusion, massListRecords) };
 
-            inclusionModification.Experiment =  new Experiment[1];
+            modification.Experiment =  new Experiment[1];
 
             // Order and slot must stay paired as in the placeholders above, or one list would
             // overwrite the other's slot.
             int modificationOrder = doInclusion ? 2 : 1;
             int index = doInclusion ? 0 : 1;
 
-            inclusionModification.Experiment[0] = experiment;
-            inclusionModification.Order = modificationOrder;
-            MethodModifications.Modification[index] = inclusionModification;
+            modification.Experiment[0] = experiment;
+            modification.Order = modificationOrder;
+            MethodModifications.Modification[index] = modification;
 
             if (doInclusion)
             {

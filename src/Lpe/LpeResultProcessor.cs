@@ -146,11 +146,11 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             {
                 return;
             }
-            if (experiment[0].MassListFilter.MassListType == MassListType.TargetedMassExclusion)
+            if (experiment[FirstExperiment].MassListFilter.MassListType == MassListType.TargetedMassExclusion)
             {
                 modifications[(int)ModificationType.Exclusion].Experiment = experiment;
             }
-            else if (experiment[0].MassListFilter.MassListType == MassListType.TargetedMassInclusion)
+            else if (experiment[FirstExperiment].MassListFilter.MassListType == MassListType.TargetedMassInclusion)
             {
                 modifications[(int)ModificationType.Inclusion].Experiment = experiment;
             }
@@ -264,7 +264,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Lpe
             }
 
             modification.Experiment = new Experiment[1];
-            modification.Experiment[0] = experiment;
+            modification.Experiment[FirstExperiment] = experiment;
             modification.Order = modificationType == ModificationType.Inclusion? OrderInclusion : OrderExclusion;
             return modification;
         }
