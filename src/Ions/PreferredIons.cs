@@ -65,18 +65,18 @@ namespace Brimerel.Xcalibur.External.DataProcess.Ions
                 // key "[M+H]" and charge 2.
                 if (lastIonIndex > 0 && lastIonIndex < thisIon.Length)
                 {
-                    string chargeIon = thisIon.Substring(lastIonIndex);
+                    string chargeText = thisIon.Substring(lastIonIndex);
                     string ionKey = thisIon.Substring(0, lastIonIndex);
                     // The sign of the charge is dropped, so "-2" and "+2" both become 2;
                     // non-numeric text after "]" throws a FormatException.
-                    int charge = Math.Abs(Convert.ToInt32(chargeIon));
+                    int charge = Math.Abs(Convert.ToInt32(chargeText));
 
-                    IonCollectionA0.Add(new IonWithCharge((ionKey + "A0"), charge));
-                    IonCollectionAll.Add(new IonWithCharge((ionKey + "%"), charge));
+                    IonCollectionA0.Add(new IonWithCharge(ionKey + "A0", charge));
+                    IonCollectionAll.Add(new IonWithCharge(ionKey + "%", charge));
                 }
                 else if (lastIonIndex == 0)
                 {
-                    IonCollectionAnyA0.Add(new IonWithCharge(("%A0")));
+                    IonCollectionAnyA0.Add(new IonWithCharge("%A0"));
                 }
             }
         }
@@ -112,8 +112,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Ions
                 var searchWhere = new StringBuilder();
                 // Start where statement
                 string escapedIon = ion.Ion == null ? null : ion.Ion.Replace("'", "''");
-                string uniqueSearchWhere = " where Adduct " + likeOrEqual + " '" + escapedIon + "'";
-                searchWhere.Append(uniqueSearchWhere);
+                searchWhere.Append(" where Adduct " + likeOrEqual + " '" + escapedIon + "'");
 
                 // A charge of 0 means no charge filter, which is the case for the wildcard ion
                 // built without a charge.

@@ -45,7 +45,7 @@ namespace Brimerel.Xcalibur.External.DataProcess.Utilities
 
             // Descendants matches at any depth, so the same tag name under different parents
             // counts toward the total.
-            var items = _content.Descendants(tagName).Select(item => item).ToList();
+            var items = _content.Descendants(tagName).ToList();
 
             // Zero or several matches both throw, so one call never updates more than one element
             // or updates none without notice.
