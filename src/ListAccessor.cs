@@ -131,15 +131,15 @@ namespace Brimerel.Xcalibur.External.DataProcess
         {
             XmlSerializer xser = new XmlSerializer(typeof(MethodModifications));
 
-            MethodModifications newMass;
+            MethodModifications methodModifications;
             using (FileStream fs = new FileStream(massListXmlFullPath, FileMode.Open))
             {
-                newMass = (MethodModifications)xser.Deserialize(fs);
+                methodModifications = (MethodModifications)xser.Deserialize(fs);
                 fs.Flush();
                 fs.Close();
             }
 
-            return newMass;
+            return methodModifications;
         }
     }
 }
