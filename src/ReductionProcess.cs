@@ -177,8 +177,8 @@ namespace Brimerel.Xcalibur.External.DataProcess
                         isotopeString = "with";
                         var isotopeRecord = CreateIsotopeRecord(newRecord, newRecord.MOverZ + C13MzDiff);
                         fragmentedMassListRecords.Add(isotopeRecord);
-                        var isotopeRecord2 = CreateIsotopeRecord(newRecord, newRecord.MOverZ + C13MzDiff * 2);
-                        fragmentedMassListRecords.Add(isotopeRecord2);
+                        var secondIsotopeRecord = CreateIsotopeRecord(newRecord, newRecord.MOverZ + C13MzDiff * 2);
+                        fragmentedMassListRecords.Add(secondIsotopeRecord);
                     }
 
                     totalCount += count;
@@ -246,8 +246,8 @@ namespace Brimerel.Xcalibur.External.DataProcess
                 {
                     var isotopeRecord = CreateIsotopeRecord(record, record.MOverZ + C13MzDiff);
                     AddOrMerge(fragmentedMassListRecords, isotopeRecord);
-                    var isotopeRecord2 = CreateIsotopeRecord(record, record.MOverZ + C13MzDiff * 2);
-                    AddOrMerge(fragmentedMassListRecords, isotopeRecord2);
+                    var secondIsotopeRecord = CreateIsotopeRecord(record, record.MOverZ + C13MzDiff * 2);
+                    AddOrMerge(fragmentedMassListRecords, secondIsotopeRecord);
                 }
             }
         }
